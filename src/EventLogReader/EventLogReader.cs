@@ -22,13 +22,13 @@ namespace EventLogReader
 
         public static void Register(SystemAccessEventHandler handler)
         {
-            if (handlers == null)
+            handlers += handler;
+            if (watcher == null)
             {
                 watcher = new ManagementEventWatcher("SELECT * FROM __InstanceCreationEvent WITHIN 1 WHERE TargetInstance ISA 'Win32_NTLogEvent' AND TargetInstance.Logfile = 'Security'");
                 watcher.EventArrived += Watcher_EventArrived;
                 watcher.Start();
             }
-            handlers += handler;
         }
 
         public static void DeRegister(SystemAccessEventHandler handler)
@@ -37,6 +37,7 @@ namespace EventLogReader
             if (handlers == null)
             {
                 watcher.Stop();
+                watcher = null;
             }
         }
 
