@@ -46,6 +46,9 @@ namespace Tester
             return false;
         }
 
+        // Held in a static field so that it lives as long as Windows holds the callback pointer.
+        private static HandlerRoutine ctrlHandler = new HandlerRoutine(ConsoleCtrlCheck);
+
         #endregion
 
         private static bool SendEvents { get; set; }
@@ -88,9 +91,7 @@ namespace Tester
             Console.WriteLine("NodeURL set to " + Settings.Default.NodeURL);
             Console.WriteLine("NodeUser set to " + Settings.Default.NodeUser);
 
-            // The delegate passed here is held only as a temporary; nothing on the managed side
-            // keeps it alive while Windows holds the callback pointer.
-            SetConsoleCtrlHandler(new HandlerRoutine(ConsoleCtrlCheck), true);
+            SetConsoleCtrlHandler(ctrlHandler, true);
             try
             {
                 EventLogReader.EventLogReader.Register(new SystemAccessEventHandler(SecurityLogReader_SystemAccessHandlerEventArrived));
