@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using System.Diagnostics;
 using NodeEventLogReader.Properties;
 using EventLogReader;
 using System.Runtime.InteropServices;
@@ -117,7 +116,7 @@ namespace Tester
         {
             if (Program.SendEvents)
             {
-                SystemEventSender.Send(e, (EventLog)null);
+                SystemEventSender.Send(e, null);
             }
             if (Program.LogEvents)
             {
